@@ -164,7 +164,18 @@ namespace KimaldiConnectorForm
 
         private string ParseBarcode(string dataFromReader)
         {
-            string returnValue = string.Empty;
+            string returnValue = dataFromReader;
+            if (returnValue.StartsWith("F"))
+            {
+                AccessUtils.AccessUtils.Log.Debug("remove char F from barcode type: " + returnValue);
+                returnValue = returnValue.Remove(0, 1);
+                AccessUtils.AccessUtils.Log.Debug("Number after delete char F: " + returnValue);
+            }
+            while (returnValue.Length > 13)
+            {
+                AccessUtils.AccessUtils.Log.Debug("Number has more than 13: " + returnValue);
+                returnValue = returnValue.Remove(returnValue.Length - 1);
+            }
             return returnValue;
         }
 
@@ -259,18 +270,7 @@ namespace KimaldiConnectorForm
                     }
                     else if ((ReaderTypeKimaldi)_doorDevices[doorType] == ReaderTypeKimaldi.BARCODE)
                     {
-                        if (Data.StartsWith("F"))
-                        {
-                            AccessUtils.AccessUtils.Log.Debug("remove char F from barcode type: " + Data);
-                            Data = Data.Remove(0, 1);
-                            AccessUtils.AccessUtils.Log.Debug("Number after delete char F: " + Data);
-                        }
-                        while (Data.Length > 13)
-                        {
-                            AccessUtils.AccessUtils.Log.Debug("Number has more than 13: " + Data);
-                            Data = Data.Remove(Data.Length - 1);
-                        }
-                        number10H = Data;
+                        number10H = ParseBarcode(Data);
                         allData = number10H;
                     }
                     else
@@ -373,7 +373,7 @@ namespace KimaldiConnectorForm
                         try
                         {
                             AccessUtils.AccessUtils.Log.Info("***** RFID_Mifare *****");
-                            Track = Track.Replace("#", "");
+                            Track = Track.Replace("#", "").Replace("*", "");
                             allNumber = Track;
                             number10H = Convert.ToInt64(allNumber).ToString();
                             allData = number10H;
@@ -709,6 +709,7 @@ namespace KimaldiConnectorForm
                     _kimaldiControl.NodeTimeOut += new BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
                     _kimaldiControl.OnDigitalInput += new BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
                     _kimaldiControl.AnsHotReset += new BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
+                    _kimaldiControl.TCPClose += new EventHandler(_kimaldiControl_TCPClose);
 
                     results.Add(_kimaldiControl.SetUpBiomax2(0));
                 }
