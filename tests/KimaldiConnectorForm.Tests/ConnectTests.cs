@@ -1,5 +1,8 @@
-using System.Collections;
-using DeviceConnections;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using log4net.Appender;
+using log4net.Config;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +29,76 @@ namespace KimaldiConnectorForm.Tests
             {
                 Assert.False(controller.Connector.ConnectEthernet());
                 Assert.Contains("Error Code Open Port", controller.NextEvent());
+            }
+        }
+
+        [Fact]
+        public void ConnectEthernetOverUdpSetsEachKspNodeUp()
+        {
+            using (Controller controller = new Controller(udp: true))
+            {
+                Assert.True(controller.Connect());
+                List<string> lines = new List<string> { controller.Read(), controller.Read() };
+                lines.Sort();
+                Assert.Equal(new[] { "1 1 SetUpBIOMAX2 0", "1 2 SetUpBIOMAX2 0" }, lines);
+            }
+        }
+
+        [Fact]
+        public void DisconnectClosesThePort()
+        {
+            using (Controller controller = new Controller())
+            {
+                controller.Connect();
+                controller.Read();
+                Assert.True(controller.Connector.Disconnect());
+                Assert.Null(controller.Read());
+            }
+        }
+
+        [Fact]
+        public void TheControllerClosingTheConnectionRaisesDisconnected()
+        {
+            using (Controller controller = new Controller())
+            {
+                controller.Connect();
+                controller.CloseLink();
+                Assert.Equal("disconnected 1", controller.NextEvent());
+            }
+        }
+
+        [Fact]
+        public void ANodeTimeOutMakesTheTcpConnectorNotConnectedAndIsLoggedOverUdp()
+        {
+            MemoryAppender log = new MemoryAppender();
+            BasicConfigurator.Configure(log);
+            using (Controller tcp = new Controller())
+            {
+                tcp.Connect();
+                tcp.Send("NodeTimeOut");
+                Assert.True(SpinWait.SpinUntil(() => !tcp.Connector.Connected, Controller.Wait));
+            }
+            using (Controller udp = new Controller(udp: true))
+            {
+                udp.Connect();
+                udp.Read();
+                udp.Send("1 2 NodeTimeOut");
+                Assert.True(SpinWait.SpinUntil(() => Array.Exists(log.GetEvents(), e => e.RenderedMessage == "NodeTimeOut on device node : 1.2"), Controller.Wait));
+            }
+        }
+
+        [Fact]
+        public void APingOnALostLinkConnectsAgain()
+        {
+            using (Controller controller = new Controller())
+            {
+                controller.Connect();
+                Assert.Equal("SetUpBiomax2 0", controller.Read());
+                controller.Ping.Interval = 200;
+                controller.CloseLink();
+                controller.Accept();
+                Assert.Equal("SetUpBiomax2 0", controller.Read());
+                Assert.True(SpinWait.SpinUntil(() => controller.Connector.Connected, Controller.Wait));
             }
         }
     }

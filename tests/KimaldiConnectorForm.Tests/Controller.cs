@@ -4,9 +4,11 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using DeviceConnections;
-using KimaldiConnectorForm;
+using Xunit;
 
 namespace KimaldiConnectorForm.Tests
 {
@@ -71,7 +73,9 @@ namespace KimaldiConnectorForm.Tests
 
         public void Accept()
         {
-            _tcp = _listener.AcceptTcpClient();
+            Task<TcpClient> accepted = _listener.AcceptTcpClientAsync();
+            Assert.True(accepted.Wait(Wait), "the connector did not connect");
+            _tcp = accepted.Result;
             _tcp.ReceiveTimeout = (int)Wait.TotalMilliseconds;
             _reader = new StreamReader(_tcp.GetStream(), Encoding.ASCII);
         }
@@ -118,8 +122,15 @@ namespace KimaldiConnectorForm.Tests
             _tcp.Close();
         }
 
+        /// <summary>The connector's 60 s ping timer.</summary>
+        public System.Timers.Timer Ping
+        {
+            get { return (System.Timers.Timer)typeof(KimaldiConnector).GetField("_kimaldiPing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Connector); }
+        }
+
         public void Dispose()
         {
+            Ping.Stop();
             Connector.Disconnect();
             _tcp?.Close();
             _listener?.Stop();
