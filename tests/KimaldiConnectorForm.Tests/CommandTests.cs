@@ -33,7 +33,12 @@ namespace KimaldiConnectorForm.Tests
             using (Controller controller = new Controller())
             {
                 controller.Connect();
+                controller.Read();
                 Assert.Equal(unlocked, controller.Connector.UnlockDoor(id, delay, door, false));
+                if (unlocked)
+                {
+                    Assert.Equal("ActivateRelay " + (door - 1) + " " + delay, controller.Read());
+                }
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
+using DeviceConnections;
 using log4net.Appender;
 using log4net.Config;
 using Xunit;
@@ -33,14 +35,18 @@ namespace KimaldiConnectorForm.Tests
         }
 
         [Fact]
-        public void ConnectEthernetOverUdpSetsEachKspNodeUp()
+        public void ConnectEthernetOverUdpSetsEachKspNodeUpAndHearsItsCards()
         {
-            using (Controller controller = new Controller(udp: true))
+            using (Controller controller = new Controller(udp: true, doors: new Hashtable { { DoorTypeKimaldi.TTL2, ReaderTypeKimaldi.RFID_MIFARE } }))
             {
                 Assert.True(controller.Connect());
                 List<string> lines = new List<string> { controller.Read(), controller.Read() };
                 lines.Sort();
                 Assert.Equal(new[] { "1 1 SetUpBIOMAX2 0", "1 2 SetUpBIOMAX2 0" }, lines);
+                controller.Send("1 2 OnTrack #987654");
+                CardVerifyKimaldiEventArgs card;
+                Assert.True(controller.Cards.TryTake(out card, Controller.Wait));
+                Assert.Equal("2 987654", card.IdDevice + " " + card.CardNumber);
             }
         }
 
