@@ -8,14 +8,12 @@ namespace KimaldiConnectorForm
     public class KimaldiConnectorForm : Form
     {
         #region private fields
-        KimaldiConnector _connector;
         Label _devNameLabel = new Label();
         Label _devIpLabel = new Label();
         #endregion
 
         public KimaldiConnectorForm(KimaldiConnector connector)
         {
-            _connector = connector;
             _devIpLabel.Top = _devNameLabel.Bottom;
             Controls.Add(_devNameLabel);
             Controls.Add(_devIpLabel);

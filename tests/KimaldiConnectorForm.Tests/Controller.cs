@@ -60,7 +60,7 @@ namespace KimaldiConnectorForm.Tests
             }
         }
 
-        /// <summary>Connects the connector and takes its set-up line(s).</summary>
+        /// <summary>Connects the connector and, over TCP, accepts its connection.</summary>
         public bool Connect()
         {
             bool connected = Connector.ConnectEthernet();
