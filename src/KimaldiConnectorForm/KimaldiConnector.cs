@@ -133,7 +133,7 @@ namespace KimaldiConnectorForm
                             this.DigitalInput[length - i] = 1;
                             if (!printed)
                             {
-                                printTicket(temp, _idDevice);
+                                printTicket(temp, idDevice);
                                 printed = true;
                             }
                         }
@@ -688,10 +688,15 @@ namespace KimaldiConnectorForm
 
                 if (_kimaldiUdpCommunication)
                 {
+                    _kimaldiControlUDP.AnsInputUART -= new BioKSP.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUARTUDP);
                     _kimaldiControlUDP.AnsInputUART += new BioKSP.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUARTUDP);
+                    _kimaldiControlUDP.OnTrack -= new BioKSP.OnTrackEventHandler(_kimaldiControl_OnTrackUDP);
                     _kimaldiControlUDP.OnTrack += new BioKSP.OnTrackEventHandler(_kimaldiControl_OnTrackUDP);
+                    _kimaldiControlUDP.NodeTimeOut -= new BioKSP.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOutUDP);
                     _kimaldiControlUDP.NodeTimeOut += new BioKSP.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOutUDP);
+                    _kimaldiControlUDP.OnDigitalInput -= new BioKSP.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInputUDP);
                     _kimaldiControlUDP.OnDigitalInput += new BioKSP.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInputUDP);
+                    _kimaldiControlUDP.AnsHotReset -= new BioKSP.AnsHotResetEventHandler(_kimaldiControl_AnsHotResetUDP);
                     _kimaldiControlUDP.AnsHotReset += new BioKSP.AnsHotResetEventHandler(_kimaldiControl_AnsHotResetUDP);
 
                     foreach (string key in _kspIdDevRelations.Keys)
@@ -704,11 +709,17 @@ namespace KimaldiConnectorForm
                 }
                 else
                 {
+                    _kimaldiControl.AnsInputUART -= new BioNet.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUART);
                     _kimaldiControl.AnsInputUART += new BioNet.AnsInputUARTEventHandler(_kimaldiControl_AnsInputUART);
+                    _kimaldiControl.OnTrack -= new BioNet.OnTrackEventHandler(_kimaldiControl_OnTrack);
                     _kimaldiControl.OnTrack += new BioNet.OnTrackEventHandler(_kimaldiControl_OnTrack);
+                    _kimaldiControl.NodeTimeOut -= new BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
                     _kimaldiControl.NodeTimeOut += new BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
+                    _kimaldiControl.OnDigitalInput -= new BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
                     _kimaldiControl.OnDigitalInput += new BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
+                    _kimaldiControl.AnsHotReset -= new BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
                     _kimaldiControl.AnsHotReset += new BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
+                    _kimaldiControl.TCPClose -= new EventHandler(_kimaldiControl_TCPClose);
                     _kimaldiControl.TCPClose += new EventHandler(_kimaldiControl_TCPClose);
 
                     results.Add(_kimaldiControl.SetUpBiomax2(0));
@@ -792,6 +803,7 @@ namespace KimaldiConnectorForm
                 {
                     _kimaldiControl.ClosePort();
                 }
+                _kimaldiPing.Stop();
                 _connected = false;
                 return true;
             }

@@ -95,20 +95,26 @@ namespace KimaldiConnectorForm.Tests
             }
         }
 
-        [Fact]
-        public void ADigitalInputOpensItsDoorOnceWithTheButtonSet()
+        [Theory]
+        [InlineData(false, "", "1")]
+        [InlineData(true, "1 2 ", "2")]
+        public void ADigitalInputOpensItsDoorOnceWithTheButtonSet(bool udp, string node, string idDevice)
         {
-            using (Controller controller = new Controller(button: true))
+            using (Controller controller = new Controller(udp: udp, button: true))
             {
                 controller.Connect();
                 controller.Read();
-                controller.Send("OnDigitalInput 1");
-                Assert.Equal("ActivateRelay 0 20", controller.Read());
-                Assert.Equal("button 1", controller.NextEvent());
-                Assert.Equal("input 1", controller.NextEvent());
-                controller.Send("OnDigitalInput 1");
-                controller.Send("OnDigitalInput 3");
-                Assert.Equal("ActivateRelay 1 20", controller.Read());
+                if (udp)
+                {
+                    controller.Read();
+                }
+                controller.Send(node + "OnDigitalInput 1");
+                Assert.Equal(node + "ActivateRelay 0 20", controller.Read());
+                Assert.Equal("button " + idDevice + " 1", controller.NextEvent());
+                Assert.Equal("input " + idDevice, controller.NextEvent());
+                controller.Send(node + "OnDigitalInput 1");
+                controller.Send(node + "OnDigitalInput 3");
+                Assert.Equal(node + "ActivateRelay 1 20", controller.Read());
             }
         }
 

@@ -51,14 +51,20 @@ namespace KimaldiConnectorForm.Tests
         }
 
         [Fact]
-        public void DisconnectClosesThePort()
+        public void DisconnectClosesThePortUntilConnectedAgain()
         {
-            using (Controller controller = new Controller())
+            using (Controller controller = new Controller(doors: new Hashtable { { DoorTypeKimaldi.TTL1, ReaderTypeKimaldi.RFID_EM } }))
             {
                 controller.Connect();
                 controller.Read();
+                controller.Ping.Interval = 200;
                 Assert.True(controller.Connector.Disconnect());
                 Assert.Null(controller.Read());
+                Assert.False(SpinWait.SpinUntil(() => controller.Connector.Connected, TimeSpan.FromSeconds(1)));
+                controller.Connect();
+                Assert.Equal("12345678", controller.Card("OnTrack *133156331854"));
+                CardVerifyKimaldiEventArgs again;
+                Assert.False(controller.Cards.TryTake(out again, TimeSpan.FromSeconds(1)));
             }
         }
 

@@ -41,7 +41,7 @@ namespace KimaldiConnectorForm.Tests
             Connector.OnConnectedDevice += (sender, id) => Events.Add("connected " + id);
             Connector.OnDisconnectedDevice += (sender, id) => Events.Add("disconnected " + id);
             Connector.OnErrorConnectingDevice += (sender, e) => Events.Add("error " + e.Error);
-            Connector.OnCardVerifyKimaldiButtonClicked += (sender, e) => Events.Add("button " + e.Button);
+            Connector.OnCardVerifyKimaldiButtonClicked += (sender, e) => Events.Add("button " + e.IdDevice + " " + e.Button);
             Connector.OnKimaldiDigitalInput += (sender, e) => Events.Add("input " + e.IdDevice);
             if (!listen)
             {
@@ -130,7 +130,6 @@ namespace KimaldiConnectorForm.Tests
 
         public void Dispose()
         {
-            Ping.Stop();
             Connector.Disconnect();
             _tcp?.Close();
             _listener?.Stop();
