@@ -1,5 +1,5 @@
 // Stand-in for Kimaldi's SDK (BioKSP, KSP nodes over UDP addressed by AppId.NodeId); not Kimaldi's code.
-// It sends real datagrams to the IP and port it is given and speaks the text lines of shared/JOBS.md,
+// It sends real datagrams to the IP and port it is given and speaks the text lines that the README describes,
 // each line led by the node's address: one line per command out, one line per event in, raised from
 // its reader thread.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for Kimaldi's SDK (BioNet, one BioMax2 controller over TCP); not Kimaldi's code.
-// It opens a real TCP connection to the IP and port it is given and speaks the text lines of
-// shared/JOBS.md: one line per command out, one line per event in, raised from its reader thread.
+// It opens a real TCP connection to the IP and port it is given and speaks the text lines that the
+// README describes: one line per command out, one line per event in, raised from its reader thread.
 using System;
 using System.IO;
 using System.Net;
