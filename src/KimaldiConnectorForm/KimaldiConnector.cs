@@ -105,8 +105,8 @@ namespace KimaldiConnectorForm
                 if (Convert.ToInt16(DigInput) != 0)
                 {
                     AccessUtils.AccessUtils.Log.Info("DigInput : "+DigInput);
-                    string temp = Convert.ToString(DigInput, 2);
-                    int length = temp.Length;
+                    string inputBits = Convert.ToString(DigInput, 2);
+                    int length = inputBits.Length;
 
                     if (length < 4)
                     {
@@ -119,7 +119,7 @@ namespace KimaldiConnectorForm
                     for (int i = 0; i < length; i++)
                     {
                         AccessUtils.AccessUtils.Log.Info("Iterating for digital values");
-                        if (temp[i] == '1')
+                        if (inputBits[i] == '1')
                         {
                             AccessUtils.AccessUtils.Log.Info("digitalValue[" + i + "] set to '1'! ");
                             if (_button)
@@ -133,7 +133,7 @@ namespace KimaldiConnectorForm
                             this.DigitalInput[length - i] = 1;
                             if (!printed)
                             {
-                                printTicket(temp, idDevice);
+                                printTicket(inputBits, idDevice);
                                 printed = true;
                             }
                         }
@@ -481,14 +481,14 @@ namespace KimaldiConnectorForm
         private long ParseMessageMagstripe(string dataFromReader, out string allData)
         {
             long number10H = -1;
-            int test = dataFromReader.IndexOf('=');
+            int separatorIndex = dataFromReader.IndexOf('=');
             
             AccessUtils.AccessUtils.Log.Info("***ParseMessageMagstripe***");
-            if (test != -1)
+            if (separatorIndex != -1)
             {
-                int len = dataFromReader.Length - test;
+                int len = dataFromReader.Length - separatorIndex;
                 AccessUtils.AccessUtils.Log.Info("len   " + len);
-                dataFromReader = dataFromReader.Remove(test, len);
+                dataFromReader = dataFromReader.Remove(separatorIndex, len);
             }
             AccessUtils.AccessUtils.Log.Info("end if");
 
@@ -531,17 +531,17 @@ namespace KimaldiConnectorForm
 
         private string Get3BitString(int number)
         {
-            StringBuilder temp = new StringBuilder();
-            temp.Append(Convert.ToString(number, 2));
-            if (temp.Length < 3)
+            StringBuilder bits = new StringBuilder();
+            bits.Append(Convert.ToString(number, 2));
+            if (bits.Length < 3)
             {
-                int diff = 3 - temp.Length;
+                int diff = 3 - bits.Length;
                 for (int i = 0; i < diff; i++)
                 {
-                    temp.Insert(0, "0");
+                    bits.Insert(0, "0");
                 }
             }
-            return temp.ToString();
+            return bits.ToString();
         }
 
         private long ParseMessageTTL_Data10H(string dataFromReader, out string allData)
@@ -998,14 +998,14 @@ namespace KimaldiConnectorForm
             try
             {
                 LogMessage("Ping " + IdDevice);
-                int a = 0;
+                int linkResult = 0;
                 if (_kimaldiUdpCommunication)
                 {
                 }
                 else
                 {
-                    a = _kimaldiControl.TestNodeLink();
-                    if (a == 0)
+                    linkResult = _kimaldiControl.TestNodeLink();
+                    if (linkResult == 0)
                     {
                         LogMessage("Ping " + IdDevice + " connected");
                         this.Connected = true;
@@ -1015,19 +1015,19 @@ namespace KimaldiConnectorForm
                         LogMessage("Ping " + IdDevice + " disconnected");
                         this.Connected = false;
                         LogMessage("Ping " + IdDevice + " try cleanning");
-                        byte c = _kimaldiControl.ClearCrashInfo();
-                        byte d = _kimaldiControl.ClosePort();
-                        LogMessage("Ping " + IdDevice + " try to connect " + c + " " + d);
+                        byte clearResult = _kimaldiControl.ClearCrashInfo();
+                        byte closeResult = _kimaldiControl.ClosePort();
+                        LogMessage("Ping " + IdDevice + " try to connect " + clearResult + " " + closeResult);
                         _kimaldiControl = new BioNet();
-                        bool b = ConnectEthernet();
-                        if (b)
+                        bool reconnected = ConnectEthernet();
+                        if (reconnected)
                         {
                             LogMessage("Ping " + IdDevice + " disconnected, reconnected");
                             this.Connected = true;
                         }
                         else
                         {
-                            LogMessage("Ping " + IdDevice + " disconnected, not reconnected: " + b);
+                            LogMessage("Ping " + IdDevice + " disconnected, not reconnected: " + reconnected);
                             this.Connected = false;
                         }
                     }
