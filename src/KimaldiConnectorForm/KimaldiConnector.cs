@@ -39,8 +39,8 @@ namespace KimaldiConnectorForm
             }
             catch { }
             _doorDevices =  doorDevices;
-            _mode = Convert.ToByte(0);
-            _result = Convert.ToByte(255);
+            _mode = 0;
+            _result = 255;
             this._deviceType = DevicesType.Kimaldi;
             this._timeTrackDeviceType = TimeTrackDevicesType.Nothing;
             _cardType = cardType;
@@ -102,7 +102,7 @@ namespace KimaldiConnectorForm
             try
             {
                 AccessUtils.AccessUtils.Log.Info("On _kimaldiControl_OnDigitalInput receive ! DigInput : " + DigInput);
-                if (Convert.ToInt16(DigInput) != 0)
+                if (DigInput != 0)
                 {
                     AccessUtils.AccessUtils.Log.Info("DigInput : "+DigInput);
                     string inputBits = Convert.ToString(DigInput, 2);
@@ -235,11 +235,10 @@ namespace KimaldiConnectorForm
                     }
                     else if ((ReaderTypeKimaldi)_doorDevices[doorType] == ReaderTypeKimaldi.MAGSTRIPE)
                     {
-                        string first = Data;
-                        int index = first.IndexOf(';');
-                        string second = first.Substring(index+1, first.Length - index - 2);
+                        int index = Data.IndexOf(';');
+                        string trackData = Data.Substring(index+1, Data.Length - index - 2);
 
-                        number10H = ParseMessageMagstripe(second, out allData).ToString();
+                        number10H = ParseMessageMagstripe(trackData, out allData).ToString();
                         allData = number10H;
                         AccessUtils.AccessUtils.Log.Info("number10H for Magstripe uart : " + number10H);
                     }
@@ -408,7 +407,7 @@ namespace KimaldiConnectorForm
                         {
                             AccessUtils.AccessUtils.Log.Info("***** Barcode *****");
                             allNumber = Track.Remove(0, 1);
-                            number10H = ParseBarcode(allNumber).ToString();
+                            number10H = ParseBarcode(allNumber);
                             allData = number10H;
                         }
                         catch
@@ -504,13 +503,11 @@ namespace KimaldiConnectorForm
         private long ConvertOctalToH10302(long numberFromReader)
         {
             StringBuilder binary = new StringBuilder();
-            string temp = string.Empty;
             string octal = Convert.ToString(numberFromReader);
             for (int i = 0; i < octal.Length; i++)
             {
                 int octalBit = int.Parse(octal[i].ToString());
-                temp = Get3BitString(octalBit);
-                binary.Append(temp);
+                binary.Append(Get3BitString(octalBit));
             }
             if (binary.Length > 37)
                 binary.Remove(0, binary.Length - 37);
